@@ -19,7 +19,7 @@ namespace ObbeRa
         {
             base.OnCreate(savedInstanceState);
             // Resize lets the page shrink above the soft keyboard, keeping lower inputs visible.
-            Application.Current!.On<Microsoft.Maui.Controls.PlatformConfiguration.Android>().SetWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
+            Application.Current!.On<Microsoft.Maui.Controls.PlatformConfiguration.Android>().UseWindowSoftInputModeAdjust(WindowSoftInputModeAdjust.Resize);
             // Create Notification Channel ("default" ID for compatibility with fcm_default_channel)
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {

@@ -1,4 +1,3 @@
-using ObbeRa.Pages;
 using ObbeRa.Services;
 using System.Linq;
 using System.Diagnostics;

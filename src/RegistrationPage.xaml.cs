@@ -1,4 +1,3 @@
-using ObbeRa.Contracts;
 using ObbeRa.Services;
 
 namespace ObbeRa;
@@ -12,6 +11,8 @@ public partial class RegistrationPage : ContentPage, IQueryAttributable
 	public RegistrationPage()
 	{
 		InitializeComponent();
+		// MAUI leaves Cookies null unless the page gives the web view a container to keep them in.
+		WebView.Cookies = new System.Net.CookieContainer();
 
 		string endpoint = UserSettingsService.RegistrationEndpoint;
 

@@ -157,7 +157,7 @@ namespace ObbeRa.Services
         /// <summary>
         /// A null registrationID is still sent, serialized as JSON null.
         /// </summary>
-        public async Task<AppUpdatesResponse> GetAppUpdatesAsync(string companyCode, Guid? registrationID)
+        public async Task<AppUpdatesResponse> GetAppUpdatesAsync(string companyCode, Guid? registrationID = null)
         {
 
             var requestContent = new StringContent(JsonConvert.SerializeObject(new AppUpdatesRequest
