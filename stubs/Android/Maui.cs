@@ -26,7 +26,11 @@ namespace Microsoft.Maui
             Services = mauiApp.Services;
             IPlatformApplication.Current = this;
             Application = Services.GetRequiredService<IApplication>();
-            Headless.Attach(Application, new BareElementHandler(), new MauiContext(new Headless.Services(Services)));
+            var context = new MauiContext(new Headless.Services(Services));
+            // As on Android, the handler factory (and so each ConfigureMauiHandlers callback) is
+            // made before the first handler.
+            _ = context.Handlers;
+            Headless.Attach(Application, new BareElementHandler(), context);
             base.OnCreate();
         }
     }
