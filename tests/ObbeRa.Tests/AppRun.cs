@@ -1,7 +1,8 @@
+extern alias vico;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
-using VicoServer;
+using vico::VicoServer;
 
 // MAUI's state is static: one app runs at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
