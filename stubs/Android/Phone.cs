@@ -15,7 +15,7 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
-using MauiApplication = Microsoft.Maui.Controls.Application;
+using ControlsApplication = Microsoft.Maui.Controls.Application;
 
 namespace HeadlessPhone;
 
@@ -101,7 +101,7 @@ public sealed class Phone
         {
             var application = (Android.App.Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer)!;
             application.OnCreate();
-            ((MauiApplication)IPlatformApplication.Current!.Application).PageAppearing += (_, page) => AttachViews(page);
+            ((ControlsApplication)IPlatformApplication.Current!.Application).PageAppearing += (_, page) => AttachViews(page);
             return application;
         });
         var serviceType = app.GetTypes().Single(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
