@@ -66,7 +66,7 @@ namespace ObbeRa
 
             // The prefix is checked on the trimmed text but the length on digits alone, so spaces
             // or dashes are allowed: "+44 7700 900123" gives 12 digits starting 447 and passes.
-            if (trimmed.StartsWith("+447"))
+            if (trimmed.StartsWith("+44"))
             {
                 return digits.StartsWith("447") && digits.Length == 12;
             }

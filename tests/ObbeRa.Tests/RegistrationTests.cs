@@ -116,6 +116,7 @@ public class RegistrationTests
     [InlineData("No", "+447700 90012", "01632960100", "Please enter a valid UK mobile number.")]
     [InlineData("No", "07700900123", "1632960100", "Please enter a valid UK assistance phone number (starts with 0 or +44).")]
     [InlineData("No", "07700900123", "+44 1632 96010", "Please enter a valid UK assistance phone number (starts with 0 or +44).")]
+    [InlineData("No", "+44 7700 900123", "07700 900123", "Your assistance number must be different from your mobile number. This should be the number you call for assistance.")]
     [InlineData("No", "07700 900123", "+44 7700 900123", "Your assistance number must be different from your mobile number. This should be the number you call for assistance.")]
     public void RegisterCompanyPhoneChecksTheForm(string hearing, string mobile, string assistance, string alert)
     {
