@@ -128,7 +128,7 @@ public sealed class Phone
     /// <summary>The page on screen: the top modal page, else the Shell's current page.</summary>
     public Page Screen => Invoke(() => Shell.Current.Navigation.ModalStack.LastOrDefault() ?? Shell.Current.CurrentPage);
 
-    /// <summary>What the screen shows: the page, its texts, fields and buttons, and any web page.</summary>
+    /// <summary>What the screen shows: the page, its texts, fields, buttons and list rows, and any web page.</summary>
     public string Describe() => Invoke(() =>
     {
         var page = Screen;
@@ -140,6 +140,8 @@ public sealed class Phone
                 Label { Text.Length: > 0 } label => $"  {label.Text}",
                 Entry entry => $"  {entry.StyleId}: {entry.Text}",
                 Picker picker => $"  {picker.StyleId}: {picker.SelectedItem}",
+                ListView list => string.Join("\n", ((ITemplatedItemsView<Cell>)list).TemplatedItems.OfType<ViewCell>()
+                    .Select(cell => $"  (row) {string.Join(" ", Visible(cell.View).OfType<Label>().Select(l => l.Text))}")),
                 WebView { Handler.PlatformView: Android.Webkit.WebView web } =>
                     $"  web page: {web.Url ?? "(HTML)"} {Regex.Replace(Regex.Replace(web.Html ?? "", "<head.*?</head>|<script.*?</script>|<[^>]+>", " "), @"\s+", " ")}",
                 _ => ""
@@ -297,9 +299,10 @@ public sealed class Phone
             Headless.Attach(webView, new HeadlessWebViewHandler(), context);
     }
 
+    // A list's rows are reached through their ListView, as Tap and Describe do.
     static IEnumerable<Element> Visible(Element root)
     {
-        if (root is VisualElement { IsVisible: false })
+        if (root is VisualElement { IsVisible: false } or Cell)
             yield break;
         yield return root;
         foreach (var child in ((IVisualTreeElement)root).GetVisualChildren().OfType<Element>())
