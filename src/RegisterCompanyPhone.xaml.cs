@@ -168,10 +168,15 @@ namespace ObbeRa
                 var platform = Microsoft.Maui.Devices.DeviceInfo.Platform.ToString();
                 var serverResponse = await virtualOperatorService.RegisterMobileDeviceByCompanyPhoneAsync(companyPhone, mobileNumber, platform, hearingDifficulty == "Yes");
                 // A null response means the registration failed; settings are kept only after the
-                // server answers, so a failed call leaves the earlier saved values unchanged.
+                // server accepts, so a failed or refused call leaves the earlier saved values
+                // unchanged.
                 if (serverResponse == null)
                 {
                     await DisplayAlert("Error", "Sorry, an error has occurred, please try again later.", "OK");
+                }
+                else if (!serverResponse.Succeeded)
+                {
+                    await DisplayAlert(serverResponse.Title, serverResponse.Message, "OK");
                 }
                 else
                 {

@@ -128,12 +128,17 @@ public partial class RegisterMobileDevice : ContentPage
                 phoneNumber, platform,
                 hearingDifficulty == "Yes");
 
-            // A null response is treated as a failed call. Local settings are only written after
-            // the service accepts the registration, so the form keeps the user's input for a
-            // retry.
+            // A null response is treated as a failed call, and a refusal shows the server's reason.
+            // Local settings are only written after the service accepts the registration, so the
+            // form keeps the user's input for a retry.
             if (resp == null)
             {
                 await DisplayAlert("Error", "Sorry, an error has occurred, please try again later.", "OK");
+                return;
+            }
+            if (!resp.Succeeded)
+            {
+                await DisplayAlert(resp.Title, resp.Message, "OK");
                 return;
             }
 

@@ -80,6 +80,9 @@ public class RegistrationTests
             run.Phone.Tap("Save Changes");
             run.Until(() => run.Phone.Alerts.Contains("Registration failed: The scheme \"NO-SUCH-SCHEME\" is not recognised."), "the server's refusal");
             Assert.Empty(run.Vico.Devices);
+            run.Phone.Settle();
+            Assert.Null(run.Read(() => UserSettingsService.MobileNumber));
+            run.Screen<RegisterMobileDevice>();
         }
         using (var run = OpenRegisterMobileDevice())
         {
@@ -145,6 +148,9 @@ public class RegistrationTests
 
         run.Until(() => run.Phone.Alerts.Contains("Registration failed: The assistance number 01632960999 is not recognised. Please check the number you call for breakdown assistance."), "the server's refusal");
         Assert.Empty(run.Vico.Devices);
+        run.Phone.Settle();
+        Assert.Null(run.Read(() => UserSettingsService.CompanyPhoneNumber));
+        run.Screen<RegisterCompanyPhone>();
     }
 
     [Fact]
