@@ -71,14 +71,14 @@ public partial class CheckConnectionPage : ContentPage
         if (breakdownKey != Guid.Empty)
         {
             // Check if the breakdown is still in progress
-            var getJobPdaMapResponse = await virtualOperatorService.CanContinueAsync(breakdownKey);
+            var canContinueResponse = await virtualOperatorService.CanContinueAsync(breakdownKey);
             
-            if (getJobPdaMapResponse?.CanContinue == true && !String.IsNullOrEmpty(getJobPdaMapResponse.EntryPoint))
+            if (canContinueResponse?.CanContinue == true && !String.IsNullOrEmpty(canContinueResponse.EntryPoint))
             {
                 ContinueJobButton.IsEnabled = true;
                 // The entry point URL is kept in the button's binding context so the click handler
                 // can navigate without calling the service again.
-                ContinueJobButton.BindingContext = getJobPdaMapResponse.EntryPoint;
+                ContinueJobButton.BindingContext = canContinueResponse.EntryPoint;
                 StatusLabel.Text = "You have a breakdown in progress. If you start a new job, you will no longer be able to access your ongoing one.";
                 return;
             }
