@@ -79,7 +79,7 @@ namespace ObbeRa.Platforms.Android
             var channelId = "default";
 
             // Create notification channel for Android 8.0 and above
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(channelId, "General", NotificationImportance.Default)
                 {
