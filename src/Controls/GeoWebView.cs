@@ -35,14 +35,14 @@ namespace ObbeRa.Controls
                     {
                         e.Cancel = true;
 
-                        if ((false == await OpenExternalBrowser(e.Url)))
+                        if (!await OpenExternalBrowser(e.Url))
                         {
                             await Shell.Current.DisplayAlert("Error", "Sorry, there was a problem trying to navigate.", "OK");
                         }
 
                     }
                 }
-                catch (Exception ex1)
+                catch (Exception)
                 {
                     await Shell.Current.DisplayAlert("Error", "Sorry, an error occurred when trying to navigate.", "OK");
                 }
