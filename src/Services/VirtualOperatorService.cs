@@ -20,7 +20,7 @@ namespace ObbeRa.Services
             // null response.
             httpClient.Timeout = TimeSpan.FromSeconds(30);
 
-            // 1) Add User-Agent without validation
+            // Add User-Agent without validation
             httpClient.DefaultRequestHeaders.TryAddWithoutValidation(
                 "User-Agent",
                 "ObbeRas"
