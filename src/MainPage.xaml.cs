@@ -194,7 +194,7 @@ namespace ObbeRa
       }
 
 
-      async void SelfServiceClicked(object? sender, EventArgs e)
+      async void OnReportBreakdownClicked(object? sender, EventArgs e)
       {
          await Shell.Current.GoToAsync(nameof(CheckConnectionPage));
       }
