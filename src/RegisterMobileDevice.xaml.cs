@@ -102,8 +102,8 @@ public partial class RegisterMobileDevice : ContentPage
             var phoneNumber = PhoneNumberEntry.Text;
             var policyNumber = PolicyNumberEntry.Text;
             // Passing null leaves the service to decide what to do with a registration that has no
-            // details id.
-            int? detailsId = null;
+            // policy ID.
+            int? policyID = null;
 
             // SelectedIndex stays -1 until the user picks an item or a saved value matched. That
             // keeps the choice required rather than quietly defaulting to "No".
@@ -121,7 +121,7 @@ public partial class RegisterMobileDevice : ContentPage
 
             var platform = DeviceInfo.Platform.ToString();
 
-            var resp = await virtualOperatorService.RegisterMobileDeviceAsync(detailsId,
+            var resp = await virtualOperatorService.RegisterMobileDeviceAsync(policyID,
                 policyNumber,
                 configurationService.Config.SchemeCode,
                 configurationService.Config.CompanyCode,
